@@ -35,5 +35,15 @@ t "unknown movie" has "Unknown Flick: not rated"
 run $FEED
 t "nothing new" lacks Saved
 
+mkdir "$T/got"
+cfg -e "s|\"args\" value=\"\"|\"args\" value=\"{torrent} $T/got\"|" -e '/torrentProgramPath/s/""/"cp"/'
+rm -r "$T/torrents"
+run $FEED
+t "handed on" [ -f "$T/got/The Matrix.torrent" ]
+cfg '/"args"/s/""/"cp"/'
+run $FEED
+t "args lack {torrent} ends" [ $? = 0 ]
+t "args lack {torrent}" has "don't contain the {torrent} variable!"
+
 echo "$P passed, $F failed"
 [ $F = 0 ]

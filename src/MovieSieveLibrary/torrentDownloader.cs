@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
@@ -95,6 +96,9 @@ namespace MovieSieveLibrary
                 }
                 File.WriteAllBytes(file, http.GetByteArrayAsync(link).Result);
                 log("Saved " + seen);
+
+                if (!string.IsNullOrEmpty(args))
+                    Process.Start(programPath, args.Replace("{torrent}", "\"" + Path.GetFullPath(file) + "\""));
             }
             catch (Exception e)
             {
