@@ -43,7 +43,6 @@ namespace MovieSieveLibrary
             {
                 try
                 {
-                    Directory.CreateDirectory(savePath);
                     foreach (XElement item in XDocument.Load(feedURL).Root.Element("channel").Elements("item"))
                         sieve((string)item.Element("title"), (string)item.Element("link"));
                 }
@@ -94,6 +93,7 @@ namespace MovieSieveLibrary
                     log("Skipped " + seen);
                     return;
                 }
+                Directory.CreateDirectory(savePath);
                 File.WriteAllBytes(file, http.GetByteArrayAsync(link).Result);
                 log("Saved " + seen);
 
