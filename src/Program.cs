@@ -22,7 +22,7 @@ namespace MovieSieve
                     string randomShitWant;
 
                     // Names the setting currently being read. It advances only after the previous
-                    // one is read and printed, so the catch below can report the first key that
+                    // one is read, so the catch below can report the first key that
                     // failed.
                     string key = "save-path";
 
@@ -37,8 +37,8 @@ namespace MovieSieve
                         if (!savePath.Equals(string.Empty))
                         {
                             Console.WriteLine("save-path: " + savePath);
-                            key = "min-rating";
                         }
+                        key = "min-rating";
 
                         minRating = Convert.ToDouble(ConfigurationManager.AppSettings["min-rating"]);
                         if (!minRating.Equals(string.Empty))
@@ -65,8 +65,8 @@ namespace MovieSieve
                         if (!randomShit.Equals(string.Empty))
                         {
                             Console.WriteLine("random-shit: " + randomShit);
-                            key = "random-shit-want";
                         }
+                        key = "random-shit-want";
 
                         randomShitWant = ConfigurationManager.AppSettings["random-shit-want"];
                         if (!randomShitWant.Equals(string.Empty))
@@ -122,7 +122,7 @@ namespace MovieSieve
                     torrentDownloader downloader = new torrentDownloader(feedURL, savePath, minRating, minVotes, refreshTime, args_t, path_t, randomShit, randomShitWant);
                     downloader.runDownloader();
                 }
-                catch
+                catch (IndexOutOfRangeException)
                 {
                     Console.WriteLine("Usage: MovieSieve %feedURL%");
                     Console.ReadLine();
